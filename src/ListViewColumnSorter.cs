@@ -1,0 +1,114 @@
+using System;
+using System.Windows.Forms;
+using System.Collections;
+
+namespace EmuDisk {
+    /// <summary>
+    /// Sorts ListView rows by the text of one subitem, case-insensitively, in the direction set by
+    /// Order.
+    /// </summary>
+    public class ListViewColumnSorter: IComparer
+    {
+        /// <summary>
+        /// Specifies the column to be sorted
+        /// </summary>
+        private int ColumnToSort;
+        /// <summary>
+        /// Specifies the order in which to sort (i.e. 'Ascending').
+        /// </summary>
+        private SortOrder OrderOfSort;
+        /// <summary>
+        /// Case insensitive comparer object
+        /// </summary>
+        private CaseInsensitiveComparer ObjectCompare;
+        
+        /// <summary>
+        /// Class constructor.  Initializes various elements
+        /// </summary>
+        public ListViewColumnSorter()
+        {
+            // Initialize the column to '0'
+            ColumnToSort = 0;
+            
+            // Initialize the sort order to 'none'
+            OrderOfSort = SortOrder.None;
+            
+            // Initialize the CaseInsensitiveComparer object
+            ObjectCompare = new CaseInsensitiveComparer();
+        }
+        
+        /// <summary>
+        /// This method is inherited from the IComparer interface.  It compares the two objects passed using a case insensitive comparison.
+        /// </summary>
+        /// <param name="x">First object to be compared</param>
+        /// <param name="y">Second object to be compared</param>
+        /// <returns>The result of the comparison. "0" if equal, negative if 'x' is less than 'y' and positive if 'x' is greater than 'y'</returns>
+        public int Compare(Object x, Object y)
+        {
+            int compareResult;
+            // Every row must have a subitem at SortColumn, or the indexer below throws.
+            ListViewItem listviewX, listviewY;
+            
+            // Cast the objects to be compared to ListViewItem objects
+            listviewX = (ListViewItem)x;
+            // Both arguments must be ListViewItem instances; any other type makes the cast throw
+            // InvalidCastException.
+            listviewY = (ListViewItem)y;
+            
+            // Compare the two items
+            compareResult = ObjectCompare.Compare(listviewX.SubItems[ColumnToSort].Text, listviewY.SubItems[ColumnToSort].Text);
+            
+            // Calculate correct return value based on object comparison
+            if (OrderOfSort == SortOrder.Ascending)
+            {
+                // Ascending sort is selected, return normal result of compare operation
+                return compareResult;
+            }
+            else if (OrderOfSort == SortOrder.Descending)
+            {
+                // Descending sort is selected, return negative result of compare operation
+                return (-compareResult);
+            }
+            else
+            {
+                // Return '0' to indicate they are equal
+                return 0;
+            }
+        }
+        
+        /// <summary>
+        /// Gets or sets the number of the column to which to apply the sorting operation (Defaults to '0').
+        /// </summary>
+        public int SortColumn
+        {
+            // Changing this does not re-sort by itself; the list has to be sorted again for it to
+            // take effect.
+            set
+            {
+                ColumnToSort = value;
+            }
+            get
+            {
+                return ColumnToSort;
+            }
+        }
+        
+        /// <summary>
+        /// Gets or sets the order of sorting to apply (for example, 'Ascending' or 'Descending').
+        /// </summary>
+        public SortOrder Order
+        {
+            // With SortOrder.None every pair compares equal, so a sort leaves rows in whatever
+            // order the sort algorithm produces.
+            set
+            {
+                OrderOfSort = value;
+            }
+            get
+            {
+                return OrderOfSort;
+            }
+        }
+        
+    }
+}
