@@ -415,12 +415,12 @@ namespace EmuDisk {
 
 			// Fill in the file descriptor
 			fd.ATTR = File.AttrByte;
-			// Creation dates store only year, month and day, and the year is cut to its low byte.
+			// Creation dates store only year, month and day, the year as years since 1900.
 			// Modified dates add hour and minute.
-			fd.CreatedDate[0] = (byte) File.CreateDate.Year;
+			fd.CreatedDate[0] = (byte) (File.CreateDate.Year - 1900);
 			fd.CreatedDate[1] = (byte) File.CreateDate.Month;
 			fd.CreatedDate[2] = (byte) File.CreateDate.Day;
-			fd.ModifiedDate[0] = (byte) File.ModifiedDate.Year;
+			fd.ModifiedDate[0] = (byte) (File.ModifiedDate.Year - 1900);
 			fd.ModifiedDate[1] = (byte) File.ModifiedDate.Month;
 			fd.ModifiedDate[2] = (byte) File.ModifiedDate.Day;
 			fd.ModifiedDate[3] = (byte) File.ModifiedDate.Hour;
@@ -916,7 +916,7 @@ namespace EmuDisk {
 			bootstrapSize = 0;
 
 			DateTime now = DateTime.Now;
-			createdDate[0] = (byte) (now.Year & 0xFF);
+			createdDate[0] = (byte) (now.Year - 1900);
 			createdDate[1] = (byte) now.Month;
 			createdDate[2] = (byte) now.Day;
 			createdDate[3] = (byte) now.Hour;
@@ -1001,14 +1001,14 @@ namespace EmuDisk {
 			// 0xBF sets every attribute bit except bit 6.
 			root.ATTR = 0xBF;
 			root.Owner = 0;
-			root.ModifiedDate[0] = (byte) (now.Year & 0xFF);
+			root.ModifiedDate[0] = (byte) (now.Year - 1900);
 			root.ModifiedDate[1] = (byte) now.Month;
 			root.ModifiedDate[2] = (byte) now.Day;
 			root.ModifiedDate[3] = (byte) now.Hour;
 			root.ModifiedDate[4] = (byte) now.Minute;
 			root.LinkCount = 2;
 			root.Size = 64;
-			root.CreatedDate[0] = (byte) (now.Year & 0xFF);
+			root.CreatedDate[0] = (byte) (now.Year - 1900);
 			root.CreatedDate[1] = (byte) now.Month;
 			root.CreatedDate[2] = (byte) now.Day;
 			FileSegment rootSeg = new FileSegment();
