@@ -112,7 +112,9 @@ namespace EmuDisk
 			toolStripStatusLabel1.Text = disk.DiskLabel;
 			toolStripStatusLabel2.Text = disk.ToString();
 			toolStripStatusLabel3.Text = string.Format("{0} bytes free", disk.FreeSpace);
-			// The handler is called directly so the list is filled for the root on load.
+			// The root is selected, so the drop and menu handlers have a folder, and the handler
+			// is called directly so the list is filled for the root on load.
+			treeView1.SelectedNode = tn;
 			treeView1_AfterSelect(this,new TreeViewEventArgs(tn));
 		}
 
