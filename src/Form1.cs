@@ -41,7 +41,8 @@ namespace EmuDisk
 
             form.Text = Title;
             label.Text = Prompt;
-            label.SetBounds(9, 12, 272, 13);
+            label.AutoSize = true;
+            label.Location = new System.Drawing.Point(9, 12);
             textBox.Text = Value;
             textBox.MaxLength = MaxLength;
             textBox.SetBounds(12, 32, 266, 20);
