@@ -57,7 +57,7 @@ namespace EmuDisk.Tests
         {
             DiskViewer viewer = NewDisk("new.dsk");
             Assert.Equal("new.dsk", viewer.Text);
-            Assert.Equal(0, viewer.listView1.Items.Count);
+            Assert.Empty(viewer.listView1.Items);
             Assert.Equal("158720 bytes free", viewer.toolStripStatusLabel3.Text);
             viewer.Close();
 
@@ -65,6 +65,60 @@ namespace EmuDisk.Tests
             viewer = (DiskViewer)main.MdiChildren.Single();
             Assert.True(viewer.Disk.IsOS9);
             Assert.Equal("158720 bytes free", viewer.toolStripStatusLabel3.Text);
+        }
+
+        [Theory]
+        [InlineData("DMK", ".dmk", true)]
+        [InlineData("DMK", ".dsk", false)]
+        [InlineData("JVC", ".dsk", true)]
+        [InlineData("JVC", ".dsk", false)]
+        [InlineData("OS9", ".os9", true)]
+        [InlineData("VDK", ".vdk", true)]
+        [InlineData("VDK", ".vdk", false)]
+        [InlineData("VHD", ".vhd", true)]
+        [InlineData("VHD", ".vhd", false)]
+        public void EachImageTypeIsCreatedFormattedAndOpenedAgain(string Type, string Extension, bool OS9)
+        {
+            string path = Path.Combine(dir, "disk" + Extension);
+            NewDisk dialog = new NewDisk();
+            dialog.txtFilename.Text = path;
+            ((RadioButton)dialog.GetType().GetField("rad" + Type).GetValue(dialog)).Checked = true;
+            dialog.txtTracks.Text = "35";
+            dialog.chkDS.Checked = OS9;
+            dialog.radOS_9.Checked = OS9;
+            main.CreateDisk(dialog);
+
+            DiskViewer viewer = (DiskViewer)main.ActiveMdiChild;
+            DirectoryEntry de = new DirectoryEntry();
+            de.Filename = "FILE.BIN";
+            viewer.Disk.PutFile(0, de, Enumerable.Range(0, 3000).Select(i => (byte)i).ToArray());
+            viewer.Close();
+
+            main.OpenDisk(path);
+            viewer = (DiskViewer)main.ActiveMdiChild;
+            Assert.Equal(OS9, viewer.Disk.IsOS9);
+            Assert.StartsWith("CoCo " + Type.Replace("OS9", "OS-9"), viewer.Disk.ToString());
+            Assert.Equal(Enumerable.Range(0, 3000).Select(i => (byte)i), viewer.Disk.GetFile(viewer.Disk.GetDirectory(0)["FILE.BIN"]));
+        }
+
+        [Fact]
+        public void PartitionsOfAnRSDOSHardDiskHoldTheirOwnFiles()
+        {
+            NewDisk dialog = new NewDisk();
+            dialog.txtFilename.Text = Path.Combine(dir, "hd.vhd");
+            dialog.radVHD.Checked = true;
+            dialog.txtTracks.Text = "80";
+            main.CreateDisk(dialog);
+
+            DiskViewer viewer = (DiskViewer)main.ActiveMdiChild;
+            TreeNode root = viewer.treeView1.Nodes[0];
+            Assert.Equal(new[] { "Partition 0", "Partition 1" }, root.Nodes.Cast<TreeNode>().Select(n => n.Text));
+
+            viewer.Disk.PutFile(2, new DirectoryEntry { Filename = "HI.TXT" }, new byte[] { 1, 2, 3 });
+            viewer.treeView1.SelectedNode = root.Nodes[1];
+            Assert.Equal("HI.TXT", viewer.listView1.Items.Cast<ListViewItem>().Single().Text);
+            viewer.treeView1.SelectedNode = root.Nodes[0];
+            Assert.Empty(viewer.listView1.Items);
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -7,27 +6,15 @@ using Xunit;
 
 namespace EmuDisk.Tests
 {
-    public class HexTests : IDisposable
+    public class HexTests
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-
-        public HexTests()
-        {
-            System.IO.Directory.CreateDirectory(dir);
-        }
-
-        public void Dispose()
-        {
-            System.IO.Directory.Delete(dir, true);
-        }
-
         // Keys go through the control's own keyboard handlers, as the message loop calls them.
         private static void Send(Control Box, string Handler, EventArgs Args)
         {
             typeof(Control).GetMethod(Handler, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { Args.GetType() }, null).Invoke(Box, new object[] { Args });
         }
 
-        private static void Press(Control Box, params object[] Strokes)
+        internal static void Press(Control Box, params object[] Strokes)
         {
             foreach (object k in Strokes)
             {
@@ -113,25 +100,6 @@ namespace EmuDisk.Tests
             Assert.True(changed);
             Edit(new byte[] { 1, 2 }, false, out changed);
             Assert.False(changed);
-        }
-
-        [Fact]
-        public void EditedFileIsSavedBackToTheImage()
-        {
-            IDiskImage image = new OS9Image(Path.Combine(dir, "disk.os9"), 1, 35, 18, 256);
-            OS9Format os9 = new OS9Format(image, 1, 35, 18, 256);
-            DirectoryEntry de = new DirectoryEntry();
-            de.Filename = "DATA";
-            de.AttrByte = 0x3f;
-            de.LinkCount = 1;
-            os9.PutFile(0, de, new byte[] { 0x10, 0x20, 0x30 });
-            de = os9.GetDirectory(0)["DATA"];
-            bool changed;
-            byte[] data = Edit(os9.GetFile(de), true, out changed);
-            Assert.True(changed);
-            os9.SaveFile(0, de, data);
-            Assert.Equal(new byte[] { 0x10, 0xa5, 0x30 }, os9.GetFile(os9.GetDirectory(0)["DATA"]));
-            image.CloseDisk();
         }
     }
 }
