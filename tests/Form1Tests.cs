@@ -5,6 +5,9 @@ using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
+// The forms share one message loop, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace EmuDisk.Tests
 {
     public class Form1Tests : IDisposable
