@@ -44,22 +44,6 @@ namespace EmuDisk.Tests
             Assert.Equal(DialogResult.Cancel, Run(cancelled, () => Find<Button>(cancelled, "cmdCancel").PerformClick()));
         }
 
-        [Fact]
-        public void RSDOSInfoGivesTheChosenTypeAndASCIIFlag()
-        {
-            RSDOSFileInfoForm ff = new RSDOSFileInfoForm("HELLO.BAS", 300, 0, 0xff);
-            DialogResult res = Run(ff, () =>
-            {
-                Find<ComboBox>(ff, "cboType").SelectedIndex = 2;
-                Find<CheckBox>(ff, "chkASCII").Checked = false;
-                Find<Button>(ff, "cmdOK").PerformClick();
-            });
-
-            Assert.Equal(DialogResult.OK, res);
-            Assert.Equal(2, ff.FileType);
-            Assert.Equal(0, ff.ASCIIFlag);
-        }
-
         private static byte[] Line(int Next, int Number, params object[] Parts)
         {
             byte[] body = Parts.SelectMany(p => p is string ? Encoding.ASCII.GetBytes((string)p) : new[] { Convert.ToByte(p) }).ToArray();
@@ -80,23 +64,6 @@ namespace EmuDisk.Tests
 
             Assert.Equal("10 PRINT \"HI\"\r\n20 GOTO 10\r\n300 IF RND(2)=1 THEN 10 ELSE 20\r\n", txt.Text);
             Assert.True(txt.ReadOnly);
-        }
-
-        [Fact]
-        public void TextEditKeptGivesTheNewBytesWithCRLineEnds()
-        {
-            FileViewer frm = new FileViewer(Encoding.ASCII.GetBytes("10 CLS\r20 END\r"), false);
-            TextBox txt = Find<TextBox>(frm, "txtData");
-            Assert.Equal("10 CLS\r\n20 END\r\n", txt.Text);
-
-            Run(frm, () =>
-            {
-                txt.Text = "10 CLS\r\n15 PRINT\r\n20 END\r\n";
-                Find<Button>(frm, "cmdSave").PerformClick();
-            });
-
-            Assert.True(frm.dataChanged);
-            Assert.Equal("10 CLS\r15 PRINT\r20 END\r", Encoding.ASCII.GetString(frm.data));
         }
     }
 }

@@ -155,6 +155,9 @@ namespace EmuDisk.Tests
             Assert.Equal(new[] { "FILE0", "FILE1" }, viewer.listView1.Items.Cast<ListViewItem>().Select(i => i.Text));
             Assert.Equal(items[1].FileData, viewer.Disk.GetFile(viewer.Disk.GetDirectory(0)["FILE1"]));
             Assert.Equal(4 + 2 * 592, ((MemoryStream)data.GetData("FileGroupDescriptorW")).Length);
+            // A shell drop target asks for each file's contents in turn.
+            Assert.Equal(items[0].FileData, ((MemoryStream)data.GetData("FileContents")).ToArray());
+            Assert.Equal(items[1].FileData, ((MemoryStream)data.GetData("FileContents")).ToArray());
         }
     }
 }

@@ -89,11 +89,12 @@ namespace EmuDisk.Tests
             Choose<RSDOSFileInfoForm>(viewer, "fileinfoToolStripMenuItem_Click", f =>
             {
                 ((ComboBox)f.Controls.Find("cboType", true)[0]).SelectedIndex = 2;
+                ((CheckBox)f.Controls.Find("chkASCII", true)[0]).Checked = true;
                 Press(f, "cmdOK");
             });
 
-            Assert.Equal(2, viewer.Disk.GetDirectory(0)["PROG.BIN"].FileType);
-            Assert.StartsWith("Machine Language", viewer.listView1.Items[0].SubItems[2].Text);
+            Assert.Equal(0xff, viewer.Disk.GetDirectory(0)["PROG.BIN"].AsciiFlag);
+            Assert.Equal("Machine Language, ASCII", viewer.listView1.Items[0].SubItems[2].Text);
         }
 
         [Fact]
