@@ -39,20 +39,26 @@ namespace EmuDisk.Tests
         }
 
         /// <summary>
-        /// Runs Action and closes every window it opens modally, as a user pressing OK would.
+        /// Runs Action, closes every window it opens modally, as a user pressing OK would, and
+        /// counts them.
         /// </summary>
-        internal static void CloseDialogs(Action Action)
+        private static int CloseDialogs(Action Action)
         {
+            int closed = 0;
             Timer timer = new Timer();
             timer.Interval = 100;
             timer.Tick += (s, e) =>
             {
                 foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                {
                     form.Close();
+                    closed++;
+                }
             };
             timer.Start();
             Action();
             timer.Stop();
+            return closed;
         }
 
         [Fact]
@@ -125,13 +131,18 @@ namespace EmuDisk.Tests
         }
 
         [Fact]
-        public void AFileThatIsNoImageGetsAMessage()
+        public void AFileThatIsNoImageOrOfNoKnownFormatGetsAMessage()
         {
-            string path = Path.Combine(dir, "notes.os9");
-            File.WriteAllText(path, "no disk here");
-            CloseDialogs(() => main.OpenDisk(path));
+            string notes = Path.Combine(dir, "notes.os9");
+            File.WriteAllText(notes, "no disk here");
+            Assert.Equal(1, CloseDialogs(() => main.OpenDisk(notes)));
+
+            // A JVC image of the right size whose sectors hold neither file system.
+            string unknown = Path.Combine(dir, "blank.dsk");
+            File.WriteAllBytes(unknown, Enumerable.Repeat((byte)0x55, 161280).ToArray());
+            Assert.Equal(1, CloseDialogs(() => main.OpenDisk(unknown)));
             Assert.Empty(main.MdiChildren);
-            File.Delete(path);
+            File.Open(unknown, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
         }
 
         [Fact]
