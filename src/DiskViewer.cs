@@ -236,6 +236,7 @@ namespace EmuDisk
 
 		private void treeView1_DragDrop(object sender, DragEventArgs e)
 		{
+			bool folders = false;
 			if (e.Data is DataObjectEx)
 			{
 				DataObjectEx dao = (DataObjectEx)e.Data;
@@ -258,8 +259,8 @@ namespace EmuDisk
 						de.CreateDate = st.CreateTime;
 						de.ModifiedDate = st.WriteTime;
 						// The target is always the directory selected in the tree, whichever node
-						// the cursor is over.
-						de.LSN = int.Parse(treeView1.SelectedNode.Name);
+						// the cursor is over, or the folder of the item's path below it.
+						de.LSN = DropFolder(ref de.Filename);
 						de.AttrByte = st.Attr;
 						de.Owner = st.Owner;
 				
@@ -281,11 +282,12 @@ namespace EmuDisk
 							de.Size = (int)st.FileSize;
 							de.CreateDate = st.CreateTime;
 							de.ModifiedDate = st.WriteTime;
-							de.LSN = int.Parse(treeView1.SelectedNode.Name);
+							de.LSN = DropFolder(ref de.Filename);
 							de.AttrByte = st.Attr;
 							de.Owner = st.Owner;
 							
 							disk.CreateDirectory(de.LSN, de);
+							folders = true;
 							
 						
 						} //if !disk.IsOS9
@@ -373,6 +375,7 @@ namespace EmuDisk
 									de.Owner = 0;
 
 									disk.CreateDirectory(de.LSN, de);
+									folders = true;
 								
 								} //if !disk.IsOS9
 							}
@@ -382,6 +385,18 @@ namespace EmuDisk
 					} // for each file
 				} // if GetDataPresent
 			} // Data is DataObjectEx
+
+			// The tree is rebuilt to show the folders the drop made, keeping the selected folder.
+			if (folders)
+			{
+				int LSN = int.Parse(treeView1.SelectedNode.Name);
+				TreeNode tn = treeView1.Nodes[0];
+				tn.Nodes.Clear();
+				PopulateTree(0, ref tn);
+				treeView1.SelectedNode = treeView1.Nodes.Find(LSN.ToString(), true)[0];
+				Populate(LSN);
+				toolStripStatusLabel3.Text = string.Format("{0} bytes free", disk.FreeSpace);
+			}
 	
 		} 
 
@@ -478,6 +493,7 @@ namespace EmuDisk
 
 		private void listView1_DragDrop(object sender, DragEventArgs e)
 		{
+			bool folders = false;
 			if (e.Data is DataObjectEx)
 			{
 				DataObjectEx dao = (DataObjectEx)e.Data;
@@ -497,7 +513,7 @@ namespace EmuDisk
 						de.Size = (int)st.FileSize;
 						de.CreateDate = st.CreateTime;
 						de.ModifiedDate = st.WriteTime;
-						de.LSN = int.Parse(treeView1.SelectedNode.Name);
+						de.LSN = DropFolder(ref de.Filename);
 						de.FileType = st.FileType;
 						de.AsciiFlag = st.AsciiFlag;
 						de.AttrByte = st.Attr;
@@ -520,12 +536,13 @@ namespace EmuDisk
 							de.Size = (int)st.FileSize;
 							de.CreateDate = st.CreateTime;
 							de.ModifiedDate = st.WriteTime;
-							de.LSN = int.Parse(treeView1.SelectedNode.Name);
+							de.LSN = DropFolder(ref de.Filename);
 
 							de.AttrByte = st.Attr;
 							de.Owner = st.Owner;
 
 							disk.CreateDirectory(de.LSN, de);
+							folders = true;
 						}
 					}
 				}
@@ -610,6 +627,7 @@ namespace EmuDisk
 									de.Owner = 0;
 							
 									disk.CreateDirectory(de.LSN, de);	
+									folders = true;
 								}
 							}
 
@@ -623,6 +641,17 @@ namespace EmuDisk
 			}
 
 			
+			// The tree is rebuilt to show the folders the drop made, keeping the selected folder.
+			if (folders)
+			{
+				int LSN = int.Parse(treeView1.SelectedNode.Name);
+				TreeNode tn = treeView1.Nodes[0];
+				tn.Nodes.Clear();
+				PopulateTree(0, ref tn);
+				treeView1.SelectedNode = treeView1.Nodes.Find(LSN.ToString(), true)[0];
+				Populate(LSN);
+				toolStripStatusLabel3.Text = string.Format("{0} bytes free", disk.FreeSpace);
+			}
 		} 
 
 		private void listView1_DragEnter(object sender, DragEventArgs e)
@@ -689,6 +718,7 @@ namespace EmuDisk
 				de.CreateDate = fd.CreatedDate.ToDateTime3();
 				de.ModifiedDate = fd.ModifiedDate.ToDateTime5();
 				de.Owner = fd.Owner;
+				de.LSN = dir.LSN;
 
 			}
 			else
@@ -704,8 +734,8 @@ namespace EmuDisk
 				de.Owner = ff.Owner;
 				de.CreateDate = ff.CreatedDate;
 				de.ModifiedDate = ff.ModifiedDate;
-				// For the root, dir.LSN is the root itself, so the attributes are written back to
-				// the same descriptor they were read from.
+				// SetFileAttr writes the descriptor at de.LSN; for the root that is dir.LSN, the
+				// root's own descriptor.
 				disk.SetFileAttr(dir.LSN,de);
 			}
 
@@ -1111,6 +1141,23 @@ namespace EmuDisk
 					list.Add(sta2);
 				}
 			}    
+		}
+
+		/// <summary>
+		/// Returns the folder that an item from another viewer goes into and leaves Name as the
+		/// item's own name. Items are named by their path, each folder before its contents, so on
+		/// OS-9 the path's folders below the selected folder are made already. RS-DOS has no
+		/// folders: every file goes into the selected disk or partition.
+		/// </summary>
+		private int DropFolder(ref string Name)
+		{
+			int LSN = int.Parse(treeView1.SelectedNode.Name);
+			string[] path = Name.Split('\\');
+			Name = path[path.Length - 1];
+			if (disk.IsOS9)
+				for (int i = 0; i < path.Length - 1; i++)
+					LSN = disk.GetDirectory(LSN)[path[i]].LSN;
+			return LSN;
 		}
 
 		private void SaveTree(int lsn, string Path)

@@ -17,7 +17,9 @@ namespace EmuDisk {
 		#region Constructors
 		public RSDOSFormat(IDiskImage Disk) {
 			disk = Disk;
-			// A partition is always 35 tracks, whatever the geometry of the whole image
+			// A partition is always 35 tracks of one head of 18 sectors, whatever the geometry of
+			// the whole image
+			disk.RSDOSMode = disk is PartitionImage;
 			tracks = (disk is PartitionImage) ? 35 : disk.PhysicalTracks;
 		}
 
@@ -25,11 +27,12 @@ namespace EmuDisk {
 			disk = Disk;
 
 			if (disk.IsPartitioned && disk is PartitionImage) {
-				// Every partition is formatted as one head of 35 tracks
+				// Every partition is formatted as one head of 35 tracks of 18 sectors
+				disk.RSDOSMode = true;
 				tracks = 35;
 				for (int p = 1; p <= disk.Partitions; p++) {
 					((PartitionImage) disk).CurrentPartition = p;
-					FormatDisk(1, Sectors);
+					FormatDisk(1, 18);
 				}
 			} else {
 				tracks = Tracks;
@@ -109,14 +112,16 @@ namespace EmuDisk {
 				if (data[i] == 0xFF) break;
 				if (data[i] == 0) continue;
 
-				// Every granule before the last is full; the last one gives its sector count
+				// Every granule before the last is full; the last one gives its sector count, and
+				// with no sectors used (0xC0) adds nothing
 				int g = data[i + 13];
 				int size = 0;
 				while (table[g] < 0xC0) {
 					size += GranuleSize;
 					g = table[g];
 				}
-				size += ((table[g] & 0x0F) - 1) * 256 + (data[i + 14] << 8) + data[i + 15];
+				if ((table[g] & 0x0F) > 0)
+					size += ((table[g] & 0x0F) - 1) * 256 + (data[i + 14] << 8) + data[i + 15];
 
 				DirectoryEntry de = new DirectoryEntry();
 				de.Filename = EntryName(data, i);

@@ -29,7 +29,7 @@ namespace EmuDisk
             int total = LSN0[0] << 16 | LSN0[1] << 8 | LSN0[2];
             int sectors = LSN0[17] << 8 | LSN0[18];
             int heads = ((LSN0[16] & 0x01) > 0) ? 2 : 1;
-            if (total > 0 && sectors > 0 && total % (sectors * heads) == 0 && total * PhysicalSectorSize <= Length)
+            if (total > 0 && sectors > 0 && total % (sectors * heads) == 0 && (long) total * PhysicalSectorSize <= Length)
             {
                 physicalSectors = sectors;
                 physicalHeads = heads;
@@ -144,6 +144,9 @@ namespace EmuDisk
 
         private int SectorOffset(int Head, int Track, int Sector)
         {
+            // An RS-DOS partition is one head of 18 sectors of 256 bytes, whatever the geometry.
+            if (RSDOSMode)
+                return PartitionOffset + (Track * 18 + Sector - 1) * 256;
             return PartitionOffset + ((Track * PhysicalHeads + Head) * PhysicalSectors + Sector - 1) * PhysicalSectorSize;
         }
     }

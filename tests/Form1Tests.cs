@@ -1,7 +1,9 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Windows.Forms;
 using Xunit;
 
@@ -27,12 +29,12 @@ namespace EmuDisk.Tests
             System.IO.Directory.Delete(dir, true);
         }
 
-        private DiskViewer NewDisk(string Name)
+        private DiskViewer NewDisk(string Name, bool OS9)
         {
             NewDisk dialog = new NewDisk();
             dialog.txtFilename.Text = Path.Combine(dir, Name);
             dialog.radJVC.Checked = true;
-            dialog.radOS_9.Checked = true;
+            dialog.radOS_9.Checked = OS9;
             dialog.rad35.Checked = true;
             main.CreateDisk(dialog);
             return (DiskViewer)main.ActiveMdiChild;
@@ -64,7 +66,7 @@ namespace EmuDisk.Tests
         [Fact]
         public void NewDiskShowsTheEmptyDiskAndOpenDiskOpensItAgain()
         {
-            DiskViewer viewer = NewDisk("new.dsk");
+            DiskViewer viewer = NewDisk("new.dsk", true);
             Assert.Equal("new.dsk", viewer.Text);
             Assert.Empty(viewer.listView1.Items);
             Assert.Equal("158720 bytes free", viewer.toolStripStatusLabel3.Text);
@@ -111,23 +113,39 @@ namespace EmuDisk.Tests
         }
 
         [Fact]
-        public void PartitionsOfAnRSDOSHardDiskHoldTheirOwnFiles()
+        public void PartitionsOfAnRSDOSHardDiskHoldTheirOwnFilesAfterReopening()
         {
+            // Two heads of 30 sectors, just two partitions: each is still one head of 18 sectors.
+            string path = Path.Combine(dir, "hd.vhd");
             NewDisk dialog = new NewDisk();
-            dialog.txtFilename.Text = Path.Combine(dir, "hd.vhd");
+            dialog.txtFilename.Text = path;
             dialog.radVHD.Checked = true;
-            dialog.txtTracks.Text = "80";
+            dialog.txtHeads.Text = "2";
+            dialog.txtTracks.Text = "21";
+            dialog.txtSectors.Text = "30";
             main.CreateDisk(dialog);
 
             DiskViewer viewer = (DiskViewer)main.ActiveMdiChild;
+            viewer.Disk.PutFile(1, new DirectoryEntry { Filename = "ONE.TXT" }, new byte[] { 1 });
+            viewer.Disk.PutFile(2, new DirectoryEntry { Filename = "TWO.TXT" }, new byte[] { 2 });
+            // Partition 1 starts with what reads as an OS-9 LSN0 of 2^23 sectors, past the file.
+            byte[] lsn0 = new byte[256];
+            lsn0[0] = 0x80;
+            lsn0[18] = 1;
+            ((PartitionImage)viewer.Disk.DiskImage).CurrentPartition = 1;
+            viewer.Disk.DiskImage.WriteSector(0, 0, 1, lsn0);
+            viewer.Close();
+
+            Assert.Equal(0, CloseDialogs(() => main.OpenDisk(path)));
+            viewer = (DiskViewer)main.ActiveMdiChild;
             TreeNode root = viewer.treeView1.Nodes[0];
             Assert.Equal(new[] { "Partition 0", "Partition 1" }, root.Nodes.Cast<TreeNode>().Select(n => n.Text));
-
-            viewer.Disk.PutFile(2, new DirectoryEntry { Filename = "HI.TXT" }, new byte[] { 1, 2, 3 });
-            viewer.treeView1.SelectedNode = root.Nodes[1];
-            Assert.Equal("HI.TXT", viewer.listView1.Items.Cast<ListViewItem>().Single().Text);
             viewer.treeView1.SelectedNode = root.Nodes[0];
-            Assert.Empty(viewer.listView1.Items);
+            Assert.Equal("ONE.TXT", viewer.listView1.Items.Cast<ListViewItem>().Single().Text);
+            viewer.treeView1.SelectedNode = root.Nodes[1];
+            Assert.Equal("TWO.TXT", viewer.listView1.Items.Cast<ListViewItem>().Single().Text);
+            viewer.Close();
+            Assert.Equal(2 * 21 * 30 * 256, new FileInfo(path).Length);
         }
 
         [Fact]
@@ -145,30 +163,58 @@ namespace EmuDisk.Tests
             File.Open(unknown, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
         }
 
-        [Fact]
-        public void FilesDroppedFromAnotherViewerLandOnTheImage()
+        private static DirectoryEntry Entry(string Name, bool Folder, byte Attr)
         {
-            DiskViewer viewer = NewDisk("target.dsk");
-            DataObjectEx.SelectedItem[] items = new DataObjectEx.SelectedItem[2];
-            for (int i = 0; i < 2; i++)
-            {
-                items[i].FileName = "FILE" + i;
-                items[i].FileData = Enumerable.Repeat((byte)(i + 1), 300 * (i + 1)).ToArray();
-                items[i].FileSize = items[i].FileData.Length;
-                items[i].WriteTime = items[i].CreateTime = DateTime.Now;
-                items[i].Attr = 0x3f;
-            }
-            DataObjectEx data = new DataObjectEx(items);
+            return new DirectoryEntry { Filename = Name, isDirectory = Folder, AttrByte = Attr, Owner = 5, CreateDate = new DateTime(1999, 12, 31), ModifiedDate = new DateTime(2001, 2, 3, 4, 5, 0) };
+        }
 
-            typeof(DiskViewer).GetMethod("listView1_DragDrop", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(viewer, new object[] { viewer.listView1, new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy) });
+        private static void Drop(DiskViewer Viewer, string Handler, DataObjectEx Data)
+        {
+            typeof(DiskViewer).GetMethod(Handler, BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(Viewer, new object[] { Viewer, new DragEventArgs(Data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy) });
+        }
 
-            Assert.Equal(new[] { "FILE0", "FILE1" }, viewer.listView1.Items.Cast<ListViewItem>().Select(i => i.Text));
-            Assert.Equal(items[1].FileData, viewer.Disk.GetFile(viewer.Disk.GetDirectory(0)["FILE1"]));
-            Assert.Equal(4 + 2 * 592, ((MemoryStream)data.GetData("FileGroupDescriptorW")).Length);
-            // A shell drop target asks for each file's contents in turn.
-            Assert.Equal(items[0].FileData, ((MemoryStream)data.GetData("FileContents")).ToArray());
-            Assert.Equal(items[1].FileData, ((MemoryStream)data.GetData("FileContents")).ToArray());
+        [Fact]
+        public void AFolderDraggedToAnotherViewerKeepsItsTree()
+        {
+            // CMDS holds the folder LIB and the files README and DATA.BIN.
+            DiskViewer from = NewDisk("source.dsk", true);
+            IImageFormat source = from.Disk;
+            source.CreateDirectory(0, Entry("CMDS", true, 0xbf));
+            int cmds = source.GetDirectory(0)["CMDS"].LSN;
+            source.CreateDirectory(cmds, Entry("LIB", true, 0xbf));
+            source.PutFile(cmds, Entry("README", false, 0x1b), new byte[] { 1, 2, 3 });
+            source.PutFile(cmds, Entry("DATA.BIN", false, 0x03), new byte[600]);
+
+            // The drag names each item by its path, as the viewer's tree drag does.
+            ArrayList list = new ArrayList();
+            object[] args = { cmds, "CMDS", list };
+            typeof(DiskViewer).GetMethod("ParseTree", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(from, args);
+            DataObjectEx data = new DataObjectEx((DataObjectEx.SelectedItem[])list.ToArray(typeof(DataObjectEx.SelectedItem)));
+
+            DiskViewer viewer = NewDisk("target.dsk", true);
+            Drop(viewer, "treeView1_DragDrop", data);
+            TreeNode node = viewer.treeView1.Nodes[0].Nodes.Cast<TreeNode>().Single();
+            Assert.Equal(new[] { "CMDS", "LIB" }, new[] { node.Text, node.Nodes.Cast<TreeNode>().Single().Text });
+            Assert.Equal(new[] { "..", ".", "CMDS" }, viewer.Disk.GetDirectory(0).Cast<DirectoryEntry>().Select(e => e.Filename));
+            Directory copy = viewer.Disk.GetDirectory(int.Parse(node.Name));
+            Assert.Equal(new[] { "..", ".", "LIB", "README", "DATA.BIN" }, copy.Cast<DirectoryEntry>().Select(e => e.Filename));
+            DirectoryEntry readme = copy["README"];
+            Assert.Equal(new object[] { "---WR-wr", 5, new DateTime(2001, 2, 3, 4, 5, 0) }, new object[] { readme.ATTR, readme.Owner, readme.ModifiedDate });
+            Assert.Equal(new byte[] { 1, 2, 3 }, viewer.Disk.GetFile(readme));
+
+            // RS-DOS has no folders: each one gets a message, the files go in under their own names.
+            viewer = NewDisk("rsdos.dsk", false);
+            Assert.Equal(2, CloseDialogs(() => Drop(viewer, "listView1_DragDrop", data)));
+            Assert.Equal(new[] { "README", "DATA.BIN" }, viewer.listView1.Items.Cast<ListViewItem>().Select(i => i.Text));
+
+            // A shell reads the item count, then each item's size and name; the files' contents follow in turn.
+            BinaryReader shell = new BinaryReader((MemoryStream)data.GetData("FileGroupDescriptorW"));
+            Assert.Equal(4, shell.ReadInt32());
+            shell.BaseStream.Position = 4 + 2 * 592 + 68;
+            Assert.Equal(3, shell.ReadInt32());
+            Assert.Equal(@"CMDS\README", Encoding.Unicode.GetString(shell.ReadBytes(520)).TrimEnd('\0'));
+            Assert.Equal(new byte[] { 1, 2, 3 }, ((MemoryStream)data.GetData("FileContents")).ToArray());
         }
     }
 }

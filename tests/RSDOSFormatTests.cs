@@ -93,6 +93,23 @@ namespace EmuDisk.Tests
         }
 
         [Fact]
+        public void ALastGranuleWithNoSectorsUsedHoldsAnEmptyFile()
+        {
+            JVCImage image = new JVCImage(Path.Combine(dir, "empty.dsk"), 1, 35, 18, 256);
+            RSDOSFormat rs = new RSDOSFormat(image, 1, 35, 18, 256);
+            rs.PutFile(0, Entry("EMPTY.BAS", 0, 0), new byte[0]);
+            // Disk BASIC leaves an empty file's granule as 0xC0: last granule, no sectors used.
+            byte[] table = image.ReadSector(0, 17, 2);
+            table[rs.GetDirectory(0)["EMPTY.BAS"].LSN] = 0xC0;
+            image.WriteSector(0, 17, 2, table);
+
+            DirectoryEntry de = rs.GetDirectory(0)["EMPTY.BAS"];
+            Assert.Equal(0, de.Size);
+            Assert.Empty(rs.GetFile(de));
+            image.CloseDisk();
+        }
+
+        [Fact]
         public void AFileThatDoesNotFitLeavesTheDiskUnchangedAndReplacingUsesTheOldGranules()
         {
             JVCImage image = new JVCImage(Path.Combine(dir, "full.dsk"), 1, 35, 18, 256);

@@ -83,6 +83,21 @@ namespace EmuDisk.Tests
         }
 
         [Fact]
+        public void FolderInfoOnTheRootChangesTheRootsDescriptor()
+        {
+            DiskViewer viewer = NewDisk(true, "HELLO", new byte[10], 0);
+            Choose<OS9FileInfoForm>(viewer, "treeDirinfoToolStripMenuItem_Click", f =>
+            {
+                ((NumericUpDown)f.Controls.Find("numOwner", true)[0]).Value = 3;
+                Press(f, "cmdOK");
+            });
+
+            OS9Format os9 = (OS9Format)viewer.Disk;
+            Assert.True(os9.IsOS9);
+            Assert.Equal(3, os9.GetFileDescriptor(0).Owner);
+        }
+
+        [Fact]
         public void RSDOSFileInfoChangesTheType()
         {
             DiskViewer viewer = NewDisk(false, "PROG.BIN", new byte[10], 0);
