@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Text;
 
 namespace EmuDisk {
@@ -68,7 +67,15 @@ namespace EmuDisk {
 		/// Returns the free space of the disk, from the free granules in the granule table
 		/// </summary>
 		public int FreeSpace {
-			get { return ReadTable().Take(Granules).Count(b => b == 0xFF) * GranuleSize; }
+			get {
+				byte[] table = ReadTable();
+				int free = 0;
+
+				for (int g = 0; g < Granules; g++)
+					if (table[g] == 0xFF) free++;
+
+				return free * GranuleSize;
+			}
 		}
 
 		/// <summary>
@@ -174,17 +181,29 @@ namespace EmuDisk {
 			int entry = FindEntry(dir, name);
 			if (entry >= 0)
 				FreeGranules(table, dir[entry + 13]);
-			else
-				entry = Enumerable.Range(0, dir.Length / 32).Select(i => i * 32).Where(i => dir[i] == 0 || dir[i] == 0xFF).DefaultIfEmpty(-1).First();
+			else {
+				// Else the first deleted or never used entry
+				for (int i = 0; i < dir.Length; i += 32) {
+					if (dir[i] == 0 || dir[i] == 0xFF) {
+						entry = i;
+						break;
+					}
+				}
+			}
 
 			// Even an empty file takes one granule. Free granules nearest the directory track go
-			// first (granules 33 and 34 border track 17), which keeps track 0 free as long as
-			// possible.
+			// first (granules 33 and 34 border track 17, then 32 and 35, and so on), which keeps
+			// track 0 free as long as possible.
 			int count = Math.Max(1, (FileData.Length + GranuleSize - 1) / GranuleSize);
-			int[] granules = Enumerable.Range(0, Granules).Where(g => table[g] == 0xFF).OrderBy(g => Math.Abs(2 * g - 67)).Take(count).ToArray();
+			int[] granules = new int[count];
+			int found = 0;
+			for (int d = 0; d < 2 * Granules && found < count; d++) {
+				int g = (d % 2 == 0) ? 33 - d / 2 : 34 + d / 2;
+				if (g >= 0 && g < Granules && table[g] == 0xFF) granules[found++] = g;
+			}
 
 			// Nothing is written unless the entry and every granule are found
-			if (entry < 0 || granules.Length < count) throw new NotEnoughSpaceException();
+			if (entry < 0 || found < count) throw new NotEnoughSpaceException();
 
 			// The last granule holds 1 to 9 sectors, its last sector 1 to 256 bytes (0 only for
 			// an empty file)
@@ -383,7 +402,11 @@ namespace EmuDisk {
 		private int FindEntry(byte[] Dir, byte[] Name) {
 			for (int i = 0; i < Dir.Length; i += 32) {
 				if (Dir[i] == 0xFF) break;
-				if (Dir[i] != 0 && Dir.Subset(i, 11).SequenceEqual(Name)) return i;
+				if (Dir[i] == 0) continue;
+
+				int c = 0;
+				while (c < 11 && Dir[i + c] == Name[c]) c++;
+				if (c == 11) return i;
 			}
 			return -1;
 		}

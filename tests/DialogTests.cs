@@ -13,37 +13,6 @@ namespace EmuDisk.Tests
             return (T)Form.Controls.Find(Name, true)[0];
         }
 
-        // Shows the form modally; once it is up, User acts on it and presses a button.
-        private static DialogResult Run(Form Form, Action User)
-        {
-            Form.Shown += (s, e) => User();
-            return Form.ShowDialog();
-        }
-
-        [Fact]
-        public void OS9InfoGivesTheEditedAttributesOwnerAndDatesOnOKOnly()
-        {
-            DirectoryEntry de = new DirectoryEntry { AttrByte = 0x3f, Owner = 3, CreateDate = new DateTime(1999, 12, 31), ModifiedDate = new DateTime(2026, 5, 6, 7, 8, 0) };
-            OS9FileInfoForm ff = new OS9FileInfoForm("HELLO", de);
-            DialogResult res = Run(ff, () =>
-            {
-                Find<CheckBox>(ff, "chkBit7").Checked = true;
-                Find<CheckBox>(ff, "chkBit0").Checked = false;
-                Find<NumericUpDown>(ff, "numOwner").Value = 12;
-                Find<DateTimePicker>(ff, "dtpModified").Value = new DateTime(2027, 1, 2, 3, 4, 0);
-                Find<Button>(ff, "cmdOK").PerformClick();
-            });
-
-            Assert.Equal(DialogResult.OK, res);
-            Assert.Equal(0xbe, ff.Attr);
-            Assert.Equal(12, ff.Owner);
-            Assert.Equal(new DateTime(1999, 12, 31), ff.CreatedDate);
-            Assert.Equal(new DateTime(2027, 1, 2, 3, 4, 0), ff.ModifiedDate);
-
-            OS9FileInfoForm cancelled = new OS9FileInfoForm("HELLO", de);
-            Assert.Equal(DialogResult.Cancel, Run(cancelled, () => Find<Button>(cancelled, "cmdCancel").PerformClick()));
-        }
-
         private static byte[] Line(int Next, int Number, params object[] Parts)
         {
             byte[] body = Parts.SelectMany(p => p is string ? Encoding.ASCII.GetBytes((string)p) : new[] { Convert.ToByte(p) }).ToArray();

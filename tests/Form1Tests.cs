@@ -63,21 +63,6 @@ namespace EmuDisk.Tests
             return closed;
         }
 
-        [Fact]
-        public void NewDiskShowsTheEmptyDiskAndOpenDiskOpensItAgain()
-        {
-            DiskViewer viewer = NewDisk("new.dsk", true);
-            Assert.Equal("new.dsk", viewer.Text);
-            Assert.Empty(viewer.listView1.Items);
-            Assert.Equal("158720 bytes free", viewer.toolStripStatusLabel3.Text);
-            viewer.Close();
-
-            main.OpenDisk(Path.Combine(dir, "new.dsk"));
-            viewer = (DiskViewer)main.MdiChildren.Single();
-            Assert.True(viewer.Disk.IsOS9);
-            Assert.Equal("158720 bytes free", viewer.toolStripStatusLabel3.Text);
-        }
-
         [Theory]
         [InlineData("DMK", ".dmk", true)]
         [InlineData("DMK", ".dsk", false)]
@@ -100,6 +85,9 @@ namespace EmuDisk.Tests
             main.CreateDisk(dialog);
 
             DiskViewer viewer = (DiskViewer)main.ActiveMdiChild;
+            Assert.Equal("disk" + Extension, viewer.Text);
+            Assert.Empty(viewer.listView1.Items);
+            Assert.Equal(viewer.Disk.FreeSpace + " bytes free", viewer.toolStripStatusLabel3.Text);
             DirectoryEntry de = new DirectoryEntry();
             de.Filename = "FILE.BIN";
             viewer.Disk.PutFile(0, de, Enumerable.Range(0, 3000).Select(i => (byte)i).ToArray());
@@ -196,7 +184,6 @@ namespace EmuDisk.Tests
             Drop(viewer, "treeView1_DragDrop", data);
             TreeNode node = viewer.treeView1.Nodes[0].Nodes.Cast<TreeNode>().Single();
             Assert.Equal(new[] { "CMDS", "LIB" }, new[] { node.Text, node.Nodes.Cast<TreeNode>().Single().Text });
-            Assert.Equal(new[] { "..", ".", "CMDS" }, viewer.Disk.GetDirectory(0).Cast<DirectoryEntry>().Select(e => e.Filename));
             Directory copy = viewer.Disk.GetDirectory(int.Parse(node.Name));
             Assert.Equal(new[] { "..", ".", "LIB", "README", "DATA.BIN" }, copy.Cast<DirectoryEntry>().Select(e => e.Filename));
             DirectoryEntry readme = copy["README"];

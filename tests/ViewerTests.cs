@@ -73,6 +73,13 @@ namespace EmuDisk.Tests
             DiskViewer viewer = NewDisk(true, "HELLO", new byte[10], 0);
             Choose<OS9FileInfoForm>(viewer, "fileinfoToolStripMenuItem_Click", f =>
             {
+                ((NumericUpDown)f.Controls.Find("numOwner", true)[0]).Value = 9;
+                Press(f, "cmdCancel");
+            });
+            Assert.Equal(0, viewer.Disk.GetDirectory(0)["HELLO"].Owner);
+
+            Choose<OS9FileInfoForm>(viewer, "fileinfoToolStripMenuItem_Click", f =>
+            {
                 ((CheckBox)f.Controls.Find("chkBit0", true)[0]).Checked = false;
                 ((NumericUpDown)f.Controls.Find("numOwner", true)[0]).Value = 7;
                 Press(f, "cmdOK");
