@@ -386,17 +386,7 @@ namespace EmuDisk
 				} // if GetDataPresent
 			} // Data is DataObjectEx
 
-			// The tree is rebuilt to show the folders the drop made, keeping the selected folder.
-			if (folders)
-			{
-				int LSN = int.Parse(treeView1.SelectedNode.Name);
-				TreeNode tn = treeView1.Nodes[0];
-				tn.Nodes.Clear();
-				PopulateTree(0, ref tn);
-				treeView1.SelectedNode = treeView1.Nodes.Find(LSN.ToString(), true)[0];
-				Populate(LSN);
-				toolStripStatusLabel3.Text = string.Format("{0} bytes free", disk.FreeSpace);
-			}
+			if (folders) ShowDroppedFolders();
 	
 		} 
 
@@ -641,17 +631,7 @@ namespace EmuDisk
 			}
 
 			
-			// The tree is rebuilt to show the folders the drop made, keeping the selected folder.
-			if (folders)
-			{
-				int LSN = int.Parse(treeView1.SelectedNode.Name);
-				TreeNode tn = treeView1.Nodes[0];
-				tn.Nodes.Clear();
-				PopulateTree(0, ref tn);
-				treeView1.SelectedNode = treeView1.Nodes.Find(LSN.ToString(), true)[0];
-				Populate(LSN);
-				toolStripStatusLabel3.Text = string.Format("{0} bytes free", disk.FreeSpace);
-			}
+			if (folders) ShowDroppedFolders();
 		} 
 
 		private void listView1_DragEnter(object sender, DragEventArgs e)
@@ -1158,6 +1138,20 @@ namespace EmuDisk
 				for (int i = 0; i < path.Length - 1; i++)
 					LSN = disk.GetDirectory(LSN)[path[i]].LSN;
 			return LSN;
+		}
+
+		/// <summary>
+		/// Rebuilds the tree to show the folders a drop made, keeping the selected folder.
+		/// </summary>
+		private void ShowDroppedFolders()
+		{
+			int LSN = int.Parse(treeView1.SelectedNode.Name);
+			TreeNode tn = treeView1.Nodes[0];
+			tn.Nodes.Clear();
+			PopulateTree(0, ref tn);
+			treeView1.SelectedNode = treeView1.Nodes.Find(LSN.ToString(), true)[0];
+			Populate(LSN);
+			toolStripStatusLabel3.Text = string.Format("{0} bytes free", disk.FreeSpace);
 		}
 
 		private void SaveTree(int lsn, string Path)
