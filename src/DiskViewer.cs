@@ -86,6 +86,7 @@ namespace EmuDisk
 				this.Icon = ((Icon)(resources.GetObject("RSDOS.icon")));
 
 			treeView1.Nodes.Clear();
+			listView1.Columns.Clear();
 			TreeNode tn = treeView1.Nodes.Add("0", "Root");
 			if (!disk.IsOS9)
 			{
@@ -261,6 +262,8 @@ namespace EmuDisk
 						// The target is always the directory selected in the tree, whichever node
 						// the cursor is over, or the folder of the item's path below it.
 						de.LSN = DropFolder(ref de.Filename);
+						de.FileType = st.FileType;
+						de.AsciiFlag = st.AsciiFlag;
 						de.AttrByte = st.Attr;
 						de.Owner = st.Owner;
 				
@@ -730,7 +733,7 @@ namespace EmuDisk
 			string inputValue = "";
 			// Refuses to create a folder unless one default allocation fits. With 8 sectors of 256
 			// bytes, at least 2048 bytes must be free.
-			if (disk.DiskSpace < disk.DefaultSectorAllocation * disk.LogicalSectorSize)
+			if (disk.FreeSpace < disk.DefaultSectorAllocation * disk.LogicalSectorSize)
 			{
 				MessageBox.Show("Not enough space on disk", "Disk Full", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
@@ -823,7 +826,8 @@ namespace EmuDisk
 			int maxFileLength = 29;
 
 			DialogResult d = Form1.InputBox("Directory Rename", "New Directory Name", maxFileLength, ref inputValue);
-			if (d == DialogResult.OK)
+			// An empty name is no rename: the folder keeps its name on disk and in the tree.
+			if (d == DialogResult.OK && inputValue.Length > 0)
 			{
 				int Parent = int.Parse(treeView1.SelectedNode.Parent.Name);
 
@@ -1044,7 +1048,7 @@ namespace EmuDisk
 					// RS-DOS has no folders and lists every entry.
 					if (!de.isDirectory)
 					{
-						string[] FileSpec = {de.Filename, de.Size.ToString(), de.ATTR, de.CreateDate.ToString("yyyy/MM/dd"), de.ModifiedDate.ToString("yyyy/MM/dd hh:mm") };
+						string[] FileSpec = {de.Filename, de.Size.ToString(), de.ATTR, de.CreateDate.ToString("yyyy/MM/dd"), de.ModifiedDate.ToString("yyyy/MM/dd HH:mm") };
 						ListViewItem lvi = new ListViewItem(FileSpec);
 						// The item's Name holds the LSN of the containing directory, not of the
 						// file. Handlers look the entry up again by this LSN and the item's Text,
@@ -1116,6 +1120,8 @@ namespace EmuDisk
 					} //if disk.IsOS9
 					sta2.FileSize = de.Size;
 					sta2.FileData = disk.GetFile(de); 
+					sta2.FileType = (byte)de.FileType;
+					sta2.AsciiFlag = (byte)de.AsciiFlag;
 					sta2.Attr = de.AttrByte;
 					sta2.Owner = de.Owner;
 					list.Add(sta2);

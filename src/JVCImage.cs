@@ -79,10 +79,16 @@ namespace EmuDisk
             // gives 161280 / 4608 = 35 tracks.
             physicalTracks = (Length - headerLength) / (PhysicalSectors * PhysicalSectorSize) / PhysicalHeads;
             if (PhysicalTracks < 1)
+            {
+                CloseDisk();
                 throw new DiskImageFormatException();
+            }
 
             if ((Length - headerLength) % PhysicalSectorSize != 0)
+            {
+                CloseDisk();
                 throw new DiskImageFormatException();
+            }
 
             IsPartitioned = false;
             PartitionOffset = 0;

@@ -484,7 +484,7 @@ namespace EmuDisk
             int intHeads = 1;
             int intDirTrack = 0;
             int intSectors = 18;
-            int DiskSize;
+            long DiskSize;
             string Extension;
 		
             if (txtFilename.Text != string.Empty)
@@ -533,9 +533,9 @@ namespace EmuDisk
                     }
 				
                     // Size is heads × tracks × sectors × 256 bytes per sector, e.g. 2 × 40 × 18 ×
-                    // 256 = 368,640.
-                    DiskSize = intHeads * intDirTrack * intSectors * 256;
-                    if (DiskSize > 0)
+                    // 256 = 368,640, worked out in long; an image holds at most int.MaxValue bytes.
+                    DiskSize = (long)intHeads * intDirTrack * intSectors * 256;
+                    if (DiskSize > 0 && DiskSize <= int.MaxValue)
                     {
                         Extension = System.IO.Path.GetExtension(txtFilename.Text).ToUpper(); // extract extension
                         // JVC accepts only .DSK, while DMK accepts .DMK or .DSK. ToUpper makes the
@@ -570,7 +570,7 @@ namespace EmuDisk
         private void UpdateDiskSize()
         {
 		
-            int DiskSize = 0;
+            long DiskSize = 0;
             int intHeads = 1;
             int intTracks = 0;
             int intSectors = 18;
@@ -600,12 +600,12 @@ namespace EmuDisk
                 }
             }
 		
-            DiskSize = intHeads * intTracks * intSectors * 256;
+            DiskSize = (long)intHeads * intTracks * intSectors * 256;
 		
-            if (DiskSize > 0)
+            if (DiskSize > 0 && DiskSize <= int.MaxValue)
             {
                 // N0 groups the digits using the current culture's separator.
-                lblDiskSize.Text = string.Format("Disk Size: {0:N0} ({1})", DiskSize, ReadableSize(DiskSize));
+                lblDiskSize.Text = string.Format("Disk Size: {0:N0} ({1})", DiskSize, ReadableSize((int)DiskSize));
             }
             else
             {

@@ -140,12 +140,9 @@ namespace EmuDisk {
 				diskName = value;
 
 				byte[] LSN0 = ReadLSN(0);
-				byte[] newLabel = Encoding.ASCII.GetBytes(diskName);
-				// Bit 7 on the last character ends the name on disk. An empty label gives a
-				// zero-length array, and this line then throws.
-				newLabel[newLabel.Length - 1] |= 0x80;
-				// The label field is 32 bytes at offset 31. A label longer than 32 bytes makes the
-				// copy below throw.
+				// Bit 7 on the last character ends the name on disk. The label field is 32 bytes at
+				// offset 31, so a longer label is cut to 32 characters.
+				byte[] newLabel = diskName.ToTerminatedByteArray(32);
 				byte[] c = new byte[32].Initialize(0);
 
 				Array.Copy(newLabel, 0, c, 0, newLabel.Length);
@@ -331,13 +328,12 @@ namespace EmuDisk {
 				string name = GetString(entry);
 
 				// Check for match
-				if (name == DirEntry.Filename) {
-					// Perform the rename, and clear out the record
+				// An empty name would free the record, so the entry keeps its old one.
+				if (name == DirEntry.Filename && NewName.Length > 0) {
+					// Perform the rename, and clear out the record. Bit 7 on the last character
+					// ends the name, and names over 29 characters are cut to 29.
 					parentData.Replace(i, new byte[29].Initialize(0));
-					parentData.Replace(i, Encoding.ASCII.GetBytes(NewName));
-					// Bit 7 on the last character ends the name. Names over 29 characters spill
-					// into the LSN bytes, and empty names index before the record.
-					parentData[i + (NewName.Length - 1)] |= 0x80;
+					parentData.Replace(i, NewName.ToTerminatedByteArray(29));
 
 					break;
 				}
@@ -456,6 +452,9 @@ namespace EmuDisk {
 					// Failed to find space, try again with lower count
 					if (lsn == 0) continue;
 
+					// The run is marked in use, so the next search finds other sectors
+					for (int i = 0; i < count; i++) AllocateLSN(ref map, lsn + i);
+
 					// Get the next free FileSegment from the file descriptor (should always be at least 1)
 					foreach (FileSegment seg in fd.SegmentList) {
 						// Check for free segment record
@@ -488,11 +487,14 @@ namespace EmuDisk {
 
 			// Fill in the LSN reference in the directory (as needed)
 			if (File.isDirectory) {
-				// Fills the ".." and "." LSN fields of the new directory's first two records with
-				// the new descriptor's LSN.
-				FileData[29] = FileData[61] = (byte) (FileDescriptorLSN >> 16);
-				FileData[30] = FileData[62] = (byte) ((FileDescriptorLSN >> 8) & 0xFF);
-				FileData[31] = FileData[63] = (byte) (FileDescriptorLSN & 0xFF);
+				// Fills the ".." LSN field of the new directory's first record with the parent's
+				// LSN, and the "." field of the second with the new descriptor's LSN.
+				FileData[29] = (byte) (LSN >> 16);
+				FileData[30] = (byte) ((LSN >> 8) & 0xFF);
+				FileData[31] = (byte) (LSN & 0xFF);
+				FileData[61] = (byte) (FileDescriptorLSN >> 16);
+				FileData[62] = (byte) ((FileDescriptorLSN >> 8) & 0xFF);
+				FileData[63] = (byte) (FileDescriptorLSN & 0xFF);
 			}
 
 			// Start the file data by placing the LSN's
@@ -601,8 +603,7 @@ namespace EmuDisk {
 				remainingLSN = 8;
 				int allocated = 0;
 
-				// This loop has no exit when space runs out: it retries forever if no free sector
-				// remains.
+				// The search ends when no free sector remains, and the file is then refused.
 				while (remainingLSN > 0) {
 					int count = remainingLSN;
 
@@ -615,6 +616,9 @@ namespace EmuDisk {
 
 						// Failed to find space, try again with lower count
 						if (lsn == 0) continue;
+
+						// The run is marked in use, so the next search finds other sectors
+						for (int i = 0; i < count; i++) AllocateLSN(ref map, lsn + i);
 
 						if (allocated == 0) allocated = lsn;
 
@@ -633,7 +637,12 @@ namespace EmuDisk {
 						// If no file segment remains, break out
 						if (lsn != 0) break;
 					}
+
+					// No free space was found at all
+					if (count == 0) break;
 				}
+
+				if (remainingLSN > 0) throw new NotEnoughSpaceException();
 
 				// Append the new directory entry to the FileData
 				byte[] nde = new byte[this.LogicalSectorSize];
@@ -811,11 +820,12 @@ namespace EmuDisk {
 				string name = GetString(entry);
 
 				// Check for match
-				if (name == File.Filename) {
-					// Perform the rename, and clear out the record
+				// An empty name would free the record, so the entry keeps its old one.
+				if (name == File.Filename && NewName.Length > 0) {
+					// Perform the rename, and clear out the record. Names over 29 characters are
+					// cut to 29.
 					parentData.Replace(i, new byte[29].Initialize(0));
-					parentData.Replace(i, Encoding.ASCII.GetBytes(NewName));
-					parentData[i + (NewName.Length - 1)] |= 0x80;
+					parentData.Replace(i, NewName.ToTerminatedByteArray(29));
 
 					break;
 				}
@@ -880,8 +890,7 @@ namespace EmuDisk {
 			// The blank disk is filled with 0xE5, then LSN0, the bitmap and the root directory are
 			// written over it.
 			byte writeByte = 0xE5;
-			// This buffer uses totalSectors from before the fields below are set.
-			byte[] format = new byte[this.totalSectors * LogicalSectorSize].Initialize(writeByte);
+			byte[] format = new byte[LogicalHeads * LogicalTracks * LogicalSectors * LogicalSectorSize].Initialize(writeByte);
 			if (disk is FloppyImage) {
 				format = new byte[this.LogicalSectors * LogicalSectorSize].Initialize(writeByte);
 

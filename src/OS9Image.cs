@@ -34,9 +34,13 @@ namespace EmuDisk
             // The first three bytes of sector 0 hold the total sector count, big-endian, so at
             // most 0xFFFFFF sectors.
             int TotalSectors = FirstSector[0] << 16 | FirstSector[1] << 8 | FirstSector[2];
-            // Bytes 17-18 give sectors per track, big-endian; a zero value makes the division
-            // below throw DivideByZeroException.
+            // Bytes 17-18 give sectors per track, big-endian; a zero value is no OS-9 disk.
             physicalSectors = FirstSector[17] << 8 | FirstSector[18];
+            if (PhysicalSectors == 0)
+            {
+                CloseDisk();
+                throw new DiskImageFormatException();
+            }
             // Only bit 0 of byte 16 is used: set means two heads, clear means one.
             physicalHeads = ((FirstSector[16] & 0x01) > 0) ? 2 : 1;
             // Integer division drops any remainder, e.g. 630 sectors at 18 per track and 1 head
@@ -46,7 +50,10 @@ namespace EmuDisk
             // Rejects images whose total is not an exact multiple of heads times sectors, catching
             // the remainder lost above.
             if (TotalSectors != (PhysicalHeads * PhysicalTracks * PhysicalSectors))
+            {
+                CloseDisk();
                 throw new DiskImageFormatException();
+            }
         }
 
         /// <summary>

@@ -141,14 +141,19 @@ namespace EmuDisk.Tests
         {
             string notes = Path.Combine(dir, "notes.os9");
             File.WriteAllText(notes, "no disk here");
-            Assert.Equal(1, CloseDialogs(() => main.OpenDisk(notes)));
-
+            // A .dsk file too short for one track.
+            string tooShort = Path.Combine(dir, "short.dsk");
+            File.WriteAllBytes(tooShort, new byte[256]);
             // A JVC image of the right size whose sectors hold neither file system.
             string unknown = Path.Combine(dir, "blank.dsk");
             File.WriteAllBytes(unknown, Enumerable.Repeat((byte)0x55, 161280).ToArray());
-            Assert.Equal(1, CloseDialogs(() => main.OpenDisk(unknown)));
+
+            foreach (string file in new[] { notes, tooShort, unknown })
+            {
+                Assert.Equal(1, CloseDialogs(() => main.OpenDisk(file)));
+                File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+            }
             Assert.Empty(main.MdiChildren);
-            File.Open(unknown, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
         }
 
         private static DirectoryEntry Entry(string Name, bool Folder, byte Attr)
@@ -160,6 +165,18 @@ namespace EmuDisk.Tests
         {
             typeof(DiskViewer).GetMethod(Handler, BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(Viewer, new object[] { Viewer, new DragEventArgs(Data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy) });
+        }
+
+        /// <summary>
+        /// The data of a drag of the folder at LSN, each item named by its path as the viewer's
+        /// tree drag names it.
+        /// </summary>
+        private static DataObjectEx TreeDrag(DiskViewer From, int LSN, string Path)
+        {
+            ArrayList list = new ArrayList();
+            object[] args = { LSN, Path, list };
+            typeof(DiskViewer).GetMethod("ParseTree", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(From, args);
+            return new DataObjectEx((DataObjectEx.SelectedItem[])list.ToArray(typeof(DataObjectEx.SelectedItem)));
         }
 
         [Fact]
@@ -174,11 +191,7 @@ namespace EmuDisk.Tests
             source.PutFile(cmds, Entry("README", false, 0x1b), new byte[] { 1, 2, 3 });
             source.PutFile(cmds, Entry("DATA.BIN", false, 0x03), new byte[600]);
 
-            // The drag names each item by its path, as the viewer's tree drag does.
-            ArrayList list = new ArrayList();
-            object[] args = { cmds, "CMDS", list };
-            typeof(DiskViewer).GetMethod("ParseTree", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(from, args);
-            DataObjectEx data = new DataObjectEx((DataObjectEx.SelectedItem[])list.ToArray(typeof(DataObjectEx.SelectedItem)));
+            DataObjectEx data = TreeDrag(from, cmds, "CMDS");
 
             DiskViewer viewer = NewDisk("target.dsk", true);
             Drop(viewer, "treeView1_DragDrop", data);
@@ -202,6 +215,19 @@ namespace EmuDisk.Tests
             Assert.Equal(3, shell.ReadInt32());
             Assert.Equal(@"CMDS\README", Encoding.Unicode.GetString(shell.ReadBytes(520)).TrimEnd('\0'));
             Assert.Equal(new byte[] { 1, 2, 3 }, ((MemoryStream)data.GetData("FileContents")).ToArray());
+        }
+
+        [Fact]
+        public void RSDOSFilesDraggedToAnotherViewersTreeKeepTheirType()
+        {
+            DiskViewer from = NewDisk("source.dsk", false);
+            from.Disk.PutFile(0, new DirectoryEntry { Filename = "PROG.BIN", FileType = 2, AsciiFlag = 0xFF }, new byte[] { 1, 2 });
+            DataObjectEx data = TreeDrag(from, 0, "source");
+
+            DiskViewer viewer = NewDisk("target.dsk", false);
+            Assert.Equal(1, CloseDialogs(() => Drop(viewer, "treeView1_DragDrop", data)));
+            DirectoryEntry prog = viewer.Disk.GetDirectory(0)["PROG.BIN"];
+            Assert.Equal(new[] { 2, 0xFF }, new[] { prog.FileType, prog.AsciiFlag });
         }
     }
 }
