@@ -1331,22 +1331,22 @@ namespace EmuDisk
 
 				string ptname = string.Format("Partition {0}",i-1);
 
-				byte[] zz = disk.DiskImage.ReadSector(0,17,17);
+				byte[] labelSector = disk.DiskImage.ReadSector(0,17,17);
 
 				// The label runs up to the first 0x00 or 0xff byte. If that byte comes first, or
 				// none is found, end stays 0 and the default label is kept.
 				int end = 0;
-				for(int xx=0; xx < zz.Length; xx++)
-					if (zz[xx] == 0x00 || zz[xx] == 0xff)
+				for(int pos=0; pos < labelSector.Length; pos++)
+					if (labelSector[pos] == 0x00 || labelSector[pos] == 0xff)
 					{
-						end = xx;
+						end = pos;
 						break;
 					}
 
 				if (end>0)
 				{
 					byte[] p = new byte[end];
-					Array.Copy(zz, 0, p, 0, end);
+					Array.Copy(labelSector, 0, p, 0, end);
 
 
 					ptname = System.Text.Encoding.ASCII.GetString(p).Trim();

@@ -482,7 +482,7 @@ namespace EmuDisk
         {
             System.Windows.Forms.DialogResult r;
             int intHeads = 1;
-            int intDirTrack = 0;
+            int intTracks = 0;
             int intSectors = 18;
             long DiskSize;
             string Extension;
@@ -501,7 +501,7 @@ namespace EmuDisk
                         {
                             return;
                         }
-                        if (int.TryParse(txtTracks.Text, out intDirTrack) == false)
+                        if (int.TryParse(txtTracks.Text, out intTracks) == false)
                         {
                             return;
                         }
@@ -520,21 +520,21 @@ namespace EmuDisk
                         }
                         if (rad35.Checked)
                         {
-                            intDirTrack = 35;
+                            intTracks = 35;
                         }
                         if (rad40.Checked)
                         {
-                            intDirTrack = 40;
+                            intTracks = 40;
                         }
                         if (rad80.Checked)
                         {
-                            intDirTrack = 80;
+                            intTracks = 80;
                         }
                     }
 				
                     // Size is heads × tracks × sectors × 256 bytes per sector, e.g. 2 × 40 × 18 ×
                     // 256 = 368,640, worked out in long; an image holds at most int.MaxValue bytes.
-                    DiskSize = (long)intHeads * intDirTrack * intSectors * 256;
+                    DiskSize = (long)intHeads * intTracks * intSectors * 256;
                     if (DiskSize > 0 && DiskSize <= int.MaxValue)
                     {
                         Extension = System.IO.Path.GetExtension(txtFilename.Text).ToUpper(); // extract extension

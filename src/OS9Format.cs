@@ -215,12 +215,12 @@ namespace EmuDisk {
 
 				// Create the new directory entry
 				string name = GetString(entry);
-				int linfLSN = (data[i + 29] << 16) + (data[i + 30] << 8) + data[i + 31];
+				int entryLSN = (data[i + 29] << 16) + (data[i + 30] << 8) + data[i + 31];
 				DirectoryEntry newEntry = new DirectoryEntry();
-				FileDescriptor fdd = this.GetFileDescriptor(linfLSN);
+				FileDescriptor fdd = this.GetFileDescriptor(entryLSN);
 
 				// Fill in the directory entry
-				newEntry.LSN = linfLSN;
+				newEntry.LSN = entryLSN;
 				newEntry.Filename = name;
 				newEntry.Size = fdd.Size;
 				// Bit 7 of the attribute byte marks a directory.
