@@ -97,7 +97,7 @@ namespace EmuDisk
 
         public IEnumerator GetEnumerator()
         {
-            return (IEnumerator)direntries.GetEnumerator();
+            return direntries.GetEnumerator();
         }
 
         public void CopyTo(Array array, int index)

@@ -668,9 +668,9 @@ namespace EmuDisk
                 return "0" + SizeSuffixes[0];
             }
 
-            long myByte = (long)System.Math.Abs(Size);
+            long myByte = System.Math.Abs(Size);
             int mag = (int)System.Math.Floor(System.Math.Log(myByte, 1024));
-            double adjustedSize = (double)System.Math.Round(myByte / (double)Math.Pow(1024, mag), 1);
+            double adjustedSize = System.Math.Round(myByte / Math.Pow(1024, mag), 1);
 
             // Abs above and Sign here keep negative inputs to the same magnitude with their sign
             // put back.

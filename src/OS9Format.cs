@@ -143,10 +143,8 @@ namespace EmuDisk {
 				// Bit 7 on the last character ends the name on disk. The label field is 32 bytes at
 				// offset 31, so a longer label is cut to 32 characters.
 				byte[] newLabel = diskName.ToTerminatedByteArray(32);
-				byte[] c = new byte[32].Initialize(0);
 
-				Array.Copy(newLabel, 0, c, 0, newLabel.Length);
-				Array.Copy(c, 0, LSN0, 31, c.Length);
+				Array.Copy(newLabel, 0, LSN0, 31, newLabel.Length);
 
 				WriteLSN(0, LSN0);
 			}
@@ -1027,8 +1025,7 @@ namespace EmuDisk {
 			rootSeg.Sectors = this.defaultSectorAllocation - 1;
 			root.SegmentList[0] = rootSeg;
 
-			byte[] rootFD = root.ToByteArray();
-			this.WriteLSN(rootDirLSN, rootFD);
+			this.WriteLSN(rootDirLSN, root.ToByteArray());
 
 			// Write the directory entry
 			Directory rootDir = new Directory();
@@ -1043,8 +1040,7 @@ namespace EmuDisk {
 
 			byte[] rootData = new byte[this.LogicalSectorSize].Initialize(0);
 
-			byte[] rdData = rootDir.ToByteArray();
-			rootData.Replace(0, rdData);
+			rootData.Replace(0, rootDir.ToByteArray());
 			this.WriteLSN(rootDirLSN + 1, rootData);
 
 			// Zero out the rest of the root dir
