@@ -49,7 +49,7 @@ namespace EmuDisk {
 
 		#region Public Properties
 		/// <summary>
-		/// Defines the disk field (mainly for IFormat)
+		/// Defines the disk field (mainly for IImageFormat)
 		/// </summary>
 		public IDiskImage DiskImage {
 			get { return disk; }
@@ -1491,7 +1491,7 @@ namespace EmuDisk {
 		}
 		#endregion
 
-		#region IDisplay Members
+		#region Object Members
 
 		public override string ToString() {
 			// The disk's ToString result is used as the format string, and "OS-9" fills its {0}

@@ -42,7 +42,7 @@ namespace EmuDisk {
 
 		#region Public Properties
 		/// <summary>
-		/// Defines the disk field (mainly for IFormat)
+		/// Defines the disk field (mainly for IImageFormat)
 		/// </summary>
 		public IDiskImage DiskImage {
 			get { return disk; }
@@ -441,7 +441,7 @@ namespace EmuDisk {
 		}
 		#endregion
 
-		#region IDisplay Members
+		#region Object Members
 
 		public override string ToString() {
 			// The disk's ToString result is used as the format string, and "RS-DOS" fills its {0}
