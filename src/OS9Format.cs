@@ -328,9 +328,8 @@ namespace EmuDisk {
 				// Check for match
 				// An empty name would free the record, so the entry keeps its old one.
 				if (name == DirEntry.Filename && NewName.Length > 0) {
-					// Perform the rename, and clear out the record. Bit 7 on the last character
-					// ends the name, and names over 29 characters are cut to 29.
-					parentData.Replace(i, new byte[29].Initialize(0));
+					// Perform the rename over the whole zero-padded record name. Bit 7 on the last
+					// character ends the name, and names over 29 characters are cut to 29.
 					parentData.Replace(i, NewName.ToTerminatedByteArray(29));
 
 					break;
@@ -520,19 +519,6 @@ namespace EmuDisk {
 
 				WriteLSNs(seg.LSN, data.Subset(offset, (seg.Sectors * LogicalSectorSize)));
 				offset += seg.Sectors * LogicalSectorSize;
-			}
-
-			// Allocate the block for the file descriptor
-			AllocateLSN(ref map, FileDescriptorLSN);
-
-			// Allocate the blocks for the file
-			foreach (FileSegment seg in fd.SegmentList) {
-				if (seg.Sectors == 0) break;
-
-				int i = 0;
-
-				for (; i < seg.Sectors; i++)
-					AllocateLSN(ref map, seg.LSN + i);
 			}
 
 			// Get the parent dir file descriptor
@@ -820,9 +806,8 @@ namespace EmuDisk {
 				// Check for match
 				// An empty name would free the record, so the entry keeps its old one.
 				if (name == File.Filename && NewName.Length > 0) {
-					// Perform the rename, and clear out the record. Names over 29 characters are
-					// cut to 29.
-					parentData.Replace(i, new byte[29].Initialize(0));
+					// Perform the rename over the whole zero-padded record name. Names over 29
+					// characters are cut to 29.
 					parentData.Replace(i, NewName.ToTerminatedByteArray(29));
 
 					break;
